@@ -19,9 +19,9 @@ public sealed class RunningSite : IDisposable
         using var client = new HttpClient();
         for (DateTime until = DateTime.Now.AddMinutes(5); ; Thread.Sleep(1000))
         {
-            if (run.HasExited) throw new InvalidOperationException("run.sh ended");
+            if (run.HasExited || DateTime.Now > until) throw new InvalidOperationException("the site did not start");
             try { if (client.GetAsync(SiteTests.Site + "/").Result.IsSuccessStatusCode) break; }
-            catch (AggregateException) when (DateTime.Now < until) { }
+            catch (AggregateException) { }
         }
     }
 
