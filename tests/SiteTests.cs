@@ -52,8 +52,8 @@ public class SiteTests : IClassFixture<RunningSite>
         return await client.PostAsync(page.RequestMessage!.RequestUri, new FormUrlEncodedContent(form));
     }
 
-    private static async Task<HttpResponseMessage> Register(HttpClient client, string name, string password) =>
-        await Submit(client, await client.GetAsync(Site + "/Account/Register.aspx?ReturnUrl=%2fAbout.aspx"),
+    private static async Task<HttpResponseMessage> Register(HttpClient client, string name, string password, string returnUrl = "%2fAbout.aspx") =>
+        await Submit(client, await client.GetAsync(Site + "/Account/Register.aspx?ReturnUrl=" + returnUrl),
             ("UserName", name), ("Password", password), ("ConfirmPassword", password), ("Email", name + "@example.com"), ("StepNextButtonButton", null));
 
     private static async Task<HttpResponseMessage> LogIn(HttpClient client, string name, string password) =>
@@ -73,7 +73,7 @@ public class SiteTests : IClassFixture<RunningSite>
     }
 
     [Fact]
-    public async Task RegisterSignsTheNewUserInAndRefusesATakenName()
+    public async Task RegisterSignsTheNewUserInStaysOnTheSiteAndRefusesATakenName()
     {
         string name = NewName();
         var cookies = new CookieContainer();
@@ -81,6 +81,9 @@ public class SiteTests : IClassFixture<RunningSite>
         Assert.Equal("/About.aspx", response.RequestMessage!.RequestUri!.AbsolutePath);
         Assert.Contains(cookies.GetAllCookies(), cookie => cookie.Name == ".MONOAUTH");
         Assert.Contains($"Welcome <span>{name}</span>", await response.Content.ReadAsStringAsync());
+
+        response = await Register(Client(), NewName(), "secret1", "http%3a%2f%2fexample.org%2f");
+        Assert.Equal(Site + "/", response.RequestMessage!.RequestUri!.ToString());
 
         response = await Register(Client(), name, "secret2");
         Assert.Contains("Please enter a different user name.", await response.Content.ReadAsStringAsync());

@@ -20,7 +20,7 @@ namespace TestEzAPI.Account
             FormsAuthentication.SetAuthCookie(RegisterUser.UserName, false /* createPersistentCookie */);
 
             string continueUrl = RegisterUser.ContinueDestinationPageUrl;
-            if (String.IsNullOrEmpty(continueUrl))
+            if (String.IsNullOrEmpty(continueUrl) || !(continueUrl.StartsWith("~/") || continueUrl.StartsWith("/") && !continueUrl.StartsWith("//") && !continueUrl.StartsWith("/\\")))
             {
                 continueUrl = "~/";
             }
