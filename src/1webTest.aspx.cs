@@ -177,15 +177,12 @@ namespace TestEzAPI
                     }
 
 
-                    //宣告回傳Response字串
-                    string responseInfo = "";
                     using (WebResponse response = request.GetResponse())
                     {
                         using (StreamReader reader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                         {
                             //保存為明朗格式回傳值
-                            responseInfo = reader.ReadToEnd();
-                            Return = responseInfo;
+                            Return = reader.ReadToEnd();
                             leOK = true;
                         }
                     }
@@ -206,7 +203,7 @@ namespace TestEzAPI
             {
                 Response.AddHeader("Content-type", "text/json");
 
-                Response.Write(Return.ToString());
+                Response.Write(Return);
                 Response.End();
             }
             else
